@@ -1,6 +1,7 @@
 using System;
 using System.Globalization;
 using System.Text;
+using Srecords;
 
 namespace AddressRanges
 {
@@ -106,13 +107,13 @@ namespace AddressRanges
             {
                 // A line below StartAddress gives a negative offset, and a difference outside the
                 // Int32 range throws OverflowException.
-                return Convert.ToInt32((long)@Ref.Address - (long)this.StartAddress);
+                return Convert.ToInt32((long)@Ref.Address() - (long)this.StartAddress);
             }
             else
             {
                 // In word mode each address step is two bytes, so a line at start + 0x10 gives
                 // offset 0x20.
-                return Convert.ToInt32(((long)@Ref.Address - (long)this.StartAddress) * 2L);
+                return Convert.ToInt32(((long)@Ref.Address() - (long)this.StartAddress) * 2L);
             }
         }
 

@@ -15,6 +15,14 @@ namespace AssemblyInfo
             string r = (string)GetFileNameOf(GetAssemblyLocation(GetEntryAssemblyObject()));
             return r;
         }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public static string GetLogFolder()
+        {
+            // The folder of the entry assembly, the one the program runs from.
+            string r = (string)GetDirectoryOf(GetAssemblyLocation(GetEntryAssemblyObject()));
+            return r;
+        }
         
         [MethodImpl(MethodImplOptions.NoInlining)]
         public static string GetProductName()
@@ -197,6 +205,11 @@ namespace AssemblyInfo
         internal static object GetFileNameOf(object path)
         {
             return System.IO.Path.GetFileName((string)path);
+        }
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        internal static object GetDirectoryOf(object path)
+        {
+            return System.IO.Path.GetDirectoryName((string)path);
         }
         [MethodImpl(MethodImplOptions.NoInlining)]
         internal static object GetAssemblyAttributes(object assembly, bool inherit)

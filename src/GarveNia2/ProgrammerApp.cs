@@ -2,7 +2,7 @@ using System;
 using System.Runtime.CompilerServices;
 using System.Windows;
 
-namespace GarveNia2;
+namespace Alpha.Controllers.GarveNia;
 
 [global::System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
 public partial class ProgrammerApp : global::System.Windows.Application
@@ -216,7 +216,7 @@ public partial class ProgrammerApp : global::System.Windows.Application
 	[MethodImpl(MethodImplOptions.NoInlining)]
 	internal static object GetOptionFile(object value)
 	{
-		return ((global::App.CommandLine.LaunchOptions)value).GetFilePath();
+		return ((global::App.CommandLine.LaunchOptions)value).GetFilename();
 	}
 
 	[MethodImpl(MethodImplOptions.NoInlining)]

@@ -24,7 +24,7 @@ namespace PageExport {
             GarveNia2 programmer = GarveNia2.GetInstance();
 
             onMessage("FLASHING -- EXIT");
-            programmer.WriteBytes(PageBuilder.VexipnOUOX());
+            programmer.WriteBytes(PageBuilder.CarriageReturnCommand());
             programmer.ReadResponse();
 
             onMessage("Flashing -- REENTER");
@@ -65,7 +65,7 @@ namespace PageExport {
             // has already sent it.
             if (!skipExit) {
                 onMessage("FLASHING -- EXIT");
-                programmer.WriteBytes(PageBuilder.VexipnOUOX());
+                programmer.WriteBytes(PageBuilder.CarriageReturnCommand());
                 programmer.ReadResponse();
             }
 

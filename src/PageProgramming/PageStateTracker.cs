@@ -12,6 +12,10 @@ namespace PageProgramming
     {
         private Dictionary<Hcs12PageId, bool>? _pageMap = null;
 
+        public PageStateTracker(string fileName) : base(fileName)
+        {
+        }
+
         public bool IsPageProgrammed(Hcs12PageId pageId)
         {
             // The map is built once, on first query, from the records present at that moment.
@@ -59,8 +63,8 @@ namespace PageProgramming
         {
             var pageRange = GetPageRange(pageId);
             long address = ((SrecordLine)record).Address();
-            long start = pageRange.StartAddress();
-            long finish = pageRange.EndAddress();
+            long start = pageRange.StartAddress;
+            long finish = pageRange.EndAddress;
 
             // Both ends are inclusive, so a record at the finish address still counts.
             return address >= start && !(address > finish);

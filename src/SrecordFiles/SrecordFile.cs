@@ -6,7 +6,7 @@ using AddressRanges;
 using Addressing;
 using Binary;
 using SrecordChecks;
-using SrecordLines;
+using Srecords;
 using AddressType = Alpha.Controllers.GarveNia.AddressType;
 
 namespace SrecordFiles
@@ -107,14 +107,14 @@ namespace SrecordFiles
             if (_lastAddress == null)
             {
                 // First throws InvalidOperationException when the file holds no data records.
-                var lastRecord = Records.Where(r => SrecordExtensions.IsDataRecord(r.RecordType))
-                                        .OrderByDescending(r => r.Address.GetValue())
+                var lastRecord = Records.Where(r => SrecordExtensions.IsDataRecord(r.RecordType()))
+                                        .OrderByDescending(r => r.Address().GetValue())
                                         .First();
                 if (AddressMode == AddressType.ByteAddress)
                 {
                     // Byte mode: the last address is the final byte the record covers. For a
                     // record at 0x100 with 16 data bytes, this gives 0x10F.
-                    _lastAddress = new AddressValue((long)lastRecord.Address + lastRecord.DataLength - 1,
+                    _lastAddress = new AddressValue((long)lastRecord.Address() + lastRecord.DataLength() - 1,
                                                     AddressMode);
                 }
                 else
@@ -122,7 +122,7 @@ namespace SrecordFiles
                     // Word mode: the end address adds half the data length plus 2 words to the
                     // start. For a record at 0x100 with 8 data bytes, this gives 0x100 + 4 + 2 =
                     // 0x106.
-                    _lastAddress = new AddressValue((long)lastRecord.Address + lastRecord.DataLength / 2 + 2,
+                    _lastAddress = new AddressValue((long)lastRecord.Address() + lastRecord.DataLength() / 2 + 2,
                                                     AddressMode);
                 }
             }
@@ -133,10 +133,10 @@ namespace SrecordFiles
         {
             if (_firstAddress == null)
             {
-                var firstRecord = Records.Where(r => SrecordExtensions.IsDataRecord(r.RecordType))
-                                         .OrderBy(r => r.Address.GetValue())
+                var firstRecord = Records.Where(r => SrecordExtensions.IsDataRecord(r.RecordType()))
+                                         .OrderBy(r => r.Address().GetValue())
                                          .First();
-                _firstAddress = new AddressValue((long)firstRecord.Address, AddressMode);
+                _firstAddress = new AddressValue((long)firstRecord.Address(), AddressMode);
             }
             return _firstAddress;
         }
@@ -152,8 +152,8 @@ namespace SrecordFiles
         {
             // Non-data records always survive, so the start and end records are kept for
             // WriteToFile. Only data records starting in the range are dropped.
-            var remainingSrecords = Records.Where(recordData => !SrecordExtensions.IsDataRecord(recordData.RecordType) ||
-                                                                SrecordExtensions.IsDataRecord(recordData.RecordType) &&
+            var remainingSrecords = Records.Where(recordData => !SrecordExtensions.IsDataRecord(recordData.RecordType()) ||
+                                                                SrecordExtensions.IsDataRecord(recordData.RecordType()) &&
                                                                 !recordData.StartsInRegion(addressRange));
             // This replaces the list, but the cached first and last addresses keep their old
             // values.
@@ -163,34 +163,34 @@ namespace SrecordFiles
         public SrecordLine GetPreferredRecord()
         {
             // Only the first start record is used. First throws if there is none.
-            var query = Records.Where(x => SrecordExtensions.IsStartOfFileRecord(x.RecordType));
+            var query = Records.Where(x => SrecordExtensions.IsStartOfFileRecord(x.RecordType()));
             return query.First();
         }
 
         public SrecordLine GetTerminatorRecord()
         {
             // Only the first end record is used. First throws if there is none.
-            var query = Records.Where(x => SrecordExtensions.IsEndOfFileRecord(x.RecordType));
+            var query = Records.Where(x => SrecordExtensions.IsEndOfFileRecord(x.RecordType()));
             return query.First();
         }
 
         public IEnumerable<SrecordLine> GetSortedDataRecords()
         {
-            var query = Records.Where(x => SrecordExtensions.IsDataRecord(x.RecordType));
-            return query.OrderBy(s => s.Address.GetValue());
+            var query = Records.Where(x => SrecordExtensions.IsDataRecord(x.RecordType()));
+            return query.OrderBy(s => s.Address().GetValue());
         }
 
         public IEnumerable<SrecordLine> GetRecordsInRange(AddressRange addressRange)
         {
             // Selection goes by start address only, so a record may extend past the range end.
-            var query = Records.Where(x => SrecordExtensions.IsDataRecord(x.RecordType) &&
+            var query = Records.Where(x => SrecordExtensions.IsDataRecord(x.RecordType()) &&
                                            x.StartsInRegion(addressRange));
             return query;
         }
 
         public IEnumerable<SrecordLine> GetRecordsOutsideRange(AddressRange addressRange)
         {
-            var query = Records.Where(x => SrecordExtensions.IsDataRecord(x.RecordType) &&
+            var query = Records.Where(x => SrecordExtensions.IsDataRecord(x.RecordType()) &&
                                            !x.StartsInRegion(addressRange));
             return query;
         }
@@ -241,7 +241,7 @@ namespace SrecordFiles
             // The offset is the record's position relative to the start of the range, so it
             // indexes the buffer.
             var index = addressRange.GetOffsetOf(recordData);
-            ByteArrays.CopyIntoAt(recordData.Data,
+            ByteArrays.CopyIntoAt(recordData.Data(),
                                   ref bufferData,
                                   index);
         }
@@ -281,13 +281,13 @@ namespace SrecordFiles
                 using (var sw = new StreamWriter(fileName, false))
                 {
                     SrecordLine boundaryRecord = GetPreferredRecord();
-                    sw.WriteLine(boundaryRecord.Line);
+                    sw.WriteLine(boundaryRecord.Line());
                     foreach (var recordData in GetSortedDataRecords())
                     {
-                        sw.WriteLine(recordData.Line);
+                        sw.WriteLine(recordData.Line());
                     }
                     boundaryRecord = GetTerminatorRecord();
-                    sw.WriteLine(boundaryRecord.Line);
+                    sw.WriteLine(boundaryRecord.Line());
                 }
             }
             else 

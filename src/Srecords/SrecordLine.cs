@@ -269,14 +269,14 @@ namespace Srecords
         /// </summary>
         public bool FitsInRegion(AddressRange range)
         {
-            if ((long)Address() < (long)range.StartAddress())
+            if ((long)Address() < (long)range.StartAddress)
             {
                 return false;
             }
 
             long lastAddress;
 
-            if (range.AddressMode() == AddressType.ByteAddress)
+            if (range.AddressMode == AddressType.ByteAddress)
             {
                 lastAddress = (long)Address() + DataLength() - 1L;
             }
@@ -285,7 +285,7 @@ namespace Srecords
                 lastAddress = (long)Address() + DataLength() / 2 - 1L;
             }
 
-            return lastAddress <= (long)range.CY6XtIomdd();
+            return lastAddress <= (long)range.EndAddress;
         }
 
         /// <summary>
@@ -294,13 +294,13 @@ namespace Srecords
         /// </summary>
         public bool StartsInRegion(AddressRange range)
         {
-            if ((long)Address() > (long)range.CY6XtIomdd())
+            if ((long)Address() > (long)range.EndAddress)
             {
                 return false;
             }
 
             long lastAddress = (long)Address() + DataLength() - 1L;
-            return lastAddress >= (long)range.StartAddress();
+            return lastAddress >= (long)range.StartAddress;
         }
 
         /// <summary>
@@ -320,7 +320,7 @@ namespace Srecords
                 return null;
 
             // A range whose start is at or after its end is treated as empty here.
-            if ((long)range.StartAddress() >= (long)range.CY6XtIomdd())
+            if ((long)range.StartAddress >= (long)range.EndAddress)
                 return null;
 
             long lineAddress = (long)Address();
@@ -341,13 +341,13 @@ namespace Srecords
         {
             long retVal;
 
-            if ((long)range.StartAddress() <= (long)Address())
+            if ((long)range.StartAddress <= (long)Address())
             {
                 retVal = (long)Address();
             }
             else
             {
-                retVal = (long)range.StartAddress();
+                retVal = (long)range.StartAddress;
             }
 
             return retVal;
@@ -358,13 +358,13 @@ namespace Srecords
             long retVal;
             long end = (long)Address() + Data().Length - 1L;
 
-            if ((long)range.CY6XtIomdd() >= end)
+            if ((long)range.EndAddress >= end)
             {
                 retVal = end;
             }
             else
             {
-                retVal = (long)range.CY6XtIomdd();
+                retVal = (long)range.EndAddress;
             }
 
             return retVal;

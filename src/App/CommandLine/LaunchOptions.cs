@@ -35,6 +35,12 @@ namespace App.CommandLine
         {
             this.m_filename = filename_;
         }
+
+        [MethodImpl(MethodImplOptions.NoInlining)]
+        public string GetFilename()
+        {
+            return this.m_filename;
+        }
         #endregion
 
         #region Properties
@@ -175,7 +181,7 @@ namespace App.CommandLine
         {
             Console.WriteLine();
             Console.WriteLine();
-            Console.WriteLine(AssemblyMetadata.WfgablU4Ln() + ResourceStrings.f2culSPJYK(11008));
+            Console.WriteLine(AssemblyMetadata.GetProductAndVersion() + ResourceStrings.f2culSPJYK(11008));
             Console.WriteLine();
             // The message is concatenated as an object, so a null message prints only the prefix.
             Console.WriteLine(ResourceStrings.f2culSPJYK(11080) + message);
@@ -189,7 +195,7 @@ namespace App.CommandLine
         {
             Console.WriteLine();
             Console.WriteLine();
-            Console.WriteLine(AssemblyMetadata.WfgablU4Ln() + ResourceStrings.f2culSPJYK(11172));
+            Console.WriteLine(AssemblyMetadata.GetProductAndVersion() + ResourceStrings.f2culSPJYK(11172));
             Console.WriteLine();
             // The argument is cast, so anything that is not an Exception throws
             // InvalidCastException here.

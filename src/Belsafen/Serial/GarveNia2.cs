@@ -144,6 +144,7 @@ namespace Belsafen.Serial
         {
             // "COM1" is used until SetPortNumber is called, so this never returns null.
             get { return (this.portName == null) ? "COM1" : (string)this.portName; }
+            set { this.portName = value; }
         }
         object portName;
 

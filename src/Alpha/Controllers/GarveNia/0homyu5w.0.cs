@@ -283,28 +283,3 @@ namespace Callbacks
 	public delegate void KeyValueCallback<TKey, TValue>(TKey key, TValue value);
 }
 
-/// <summary>
-/// Binary serialization stores these fields, so renaming, removing or retyping one changes the
-/// serialized form and can break reading older data.
-/// </summary>
-[Serializable]
-public struct Segment
-{
-	/// <summary>
-	/// Kept as int, so an offset beyond int.MaxValue cannot be stored.
-	/// </summary>
-	public int StartOffset;
-
-	public int Length;
-
-	/// <summary>
-	/// A plain int with no enum type, so nothing limits which bits may be set.
-	/// </summary>
-	public int Flags;
-
-	public Endpoint Origin;
-
-	public Endpoint Destination;
-
-	public Route Metadata;
-}
