@@ -63,6 +63,8 @@ namespace BackgroundLoading
             m_oBgWorker = new BackgroundWorker();
             // Needed because ReportProgress throws when progress reporting is off.
             m_oBgWorker.WorkerReportsProgress = true;
+            // Needed because CancelAsync throws when cancellation is off.
+            m_oBgWorker.WorkerSupportsCancellation = true;
             m_oBgWorker.DoWork += new DoWorkEventHandler(BgWorker_DoWork);
         }
 
@@ -70,8 +72,7 @@ namespace BackgroundLoading
         public void Cancel()
         //------------------------------------------------------------------
         {
-            // Only sets CancellationPending; the export must notice it and stop, since
-            // WorkerSupportsCancellation is not set here.
+            // Only sets CancellationPending; the export stops at its next progress report.
             m_oBgWorker.CancelAsync();
         }
 
@@ -112,10 +113,18 @@ namespace BackgroundLoading
                 jProgrammer.PortName = LoadParams.Path;
                 jProgrammer.Connect();
 
+                // A pending cancel stops the export at its next progress report.
+                Action<int> onProgress = percent =>
+                {
+                    if (m_oBgWorker.CancellationPending)
+                        throw new LoadCanceledException();
+                    m_oBgWorker.ReportProgress(percent);
+                };
+
                 if (!LoadParams.IsAsync)
-                    PageExporter.Export(new Action<string>(OnStatusChanged), new Action<int>(m_oBgWorker.ReportProgress), LoadParams.Options);
+                    PageExporter.FlashNewSystem(new Action<string>(OnStatusChanged), onProgress, LoadParams.Options);
                 else
-                    PageExporter.ExportAsync(new Action<string>(OnStatusChanged), new Action<int>(m_oBgWorker.ReportProgress), LoadParams.Options);
+                    PageExporter.FlashOldSystem(new Action<string>(OnStatusChanged), onProgress, LoadParams.Options);
             }
             catch (LoadCanceledException) // user cancelled the dialog
             {
