@@ -275,7 +275,11 @@ namespace FirmwareUpdater
         public string UpdateInfo
         {
             get { return this.updateInfo; }
-            set { this.updateInfo = value; }
+            set
+            {
+                this.updateInfo = value;
+                this.RaisePropertyChanged(nameof(UpdateInfo));
+            }
         } 
         #endregion //UpdateInfo
 
@@ -287,7 +291,14 @@ namespace FirmwareUpdater
         public string UpdateFileName
         {
             get { return this.updateFileName; }
-            set { this.updateFileName = value; }
+            set
+            {
+                this.updateFileName = value;
+                this.updateFileSelected = !string.IsNullOrEmpty(value);
+                this.RaisePropertyChanged(nameof(UpdateFileName));
+                this.RaisePropertyChanged(nameof(UpdateFileSelected));
+                this.RaiseCommandsCanExecuteChanged();
+            }
         } 
         #endregion //UpdateFileName
 
@@ -327,6 +338,10 @@ namespace FirmwareUpdater
                 if (!string.IsNullOrEmpty(value) && ComPortNames.Contains(value))
                 {
                     this.comPortSelection = value;
+                    this.comPortIsSelected = true;
+                    this.RaisePropertyChanged(nameof(ComPortSelection));
+                    this.RaisePropertyChanged(nameof(ComPortSelected));
+                    this.RaiseCommandsCanExecuteChanged();
                     // Every accepted selection is saved at once, so it survives a restart and
                     // RestoreComPortSelection can pick it up.
                     Settings.Default.ComPort = value;
@@ -363,7 +378,11 @@ namespace FirmwareUpdater
         public string UnitInfo
         {
             get { return this.unitInfo; }
-            private set { this.unitInfo = value; }
+            private set
+            {
+                this.unitInfo = value;
+                this.RaisePropertyChanged(nameof(UnitInfo));
+            }
         }
         #endregion //UnitInfo
 
@@ -377,7 +396,12 @@ namespace FirmwareUpdater
         public int UpdateProgress
         {
             get { return this.updateProgress; }
-            private set { this.updateProgress = value; }
+            private set
+            {
+                this.updateProgress = value;
+                this.RaisePropertyChanged(nameof(UpdateProgress));
+                this.RaisePropertyChanged(nameof(ShowProgressMarquee));
+            }
         }
         #endregion //UpdateProgress
 
@@ -435,7 +459,13 @@ namespace FirmwareUpdater
         public bool ApplyingUpdate
         {
             get { return this.applyingUpdate; }
-            private set { this.applyingUpdate = value; }
+            private set
+            {
+                this.applyingUpdate = value;
+                this.RaisePropertyChanged(nameof(ApplyingUpdate));
+                this.RaisePropertyChanged(nameof(ShowProgressMarquee));
+                this.RaiseCommandsCanExecuteChanged();
+            }
         } 
         #endregion //ApplyingUpdate
 
@@ -459,7 +489,12 @@ namespace FirmwareUpdater
         public bool FactoryInstall
         {
             get { return this.factoryInstall; }
-            private set { this.factoryInstall = value; }
+            set
+            {
+                this.factoryInstall = value;
+                this.RaisePropertyChanged(nameof(FactoryInstall));
+                this.RaisePropertyChanged(nameof(ApplyUpdateButtonText));
+            }
         }
         #endregion //FactoryInstall
 
@@ -527,7 +562,7 @@ namespace FirmwareUpdater
             {
                 // The file is reloaded from disk at apply time, so a file changed after its
                 // version was read is the one that gets sent.
-                FlashImage firmwareFile = PageExporter.Load(this.UpdateFileName);
+                FlashImage firmwareFile = PageExporter.LoadImage(this.UpdateFileName);
 
                 // LoadAsync only starts the work; the busy flag stays set until
                 // RunWorkerCompletedHandler clears it.
@@ -578,7 +613,7 @@ namespace FirmwareUpdater
         /// <param name="e"></param>
         void ProgressChangedHandler(object sender, ProgressChangedEventArgs e)
         {
-            this.UpdateProgress = e.ProgressPercentage;
+            this.ReportUpdateProgress(e.ProgressPercentage);
         }
 
         /// <summary>
@@ -588,7 +623,7 @@ namespace FirmwareUpdater
         /// <param name="e"></param>
         void LoaderStatusChanged(object sender, MessageEventArgs e)
         {
-            this.AddProgressStatus(e.GetMessage());
+            this.AddProgressStatus(e.Message);
         }
 
         /// <summary>
@@ -603,9 +638,10 @@ namespace FirmwareUpdater
             this.ApplyingUpdate = false;
             this.UpdateProgress = 0;
 
+            // Result throws on a cancelled run, so it is read only when the run was not cancelled.
             // A non-null Result is an Exception for a failure; any other object is taken as
-            // success. A null Result falls through to the Cancelled check.
-            if (null != e.Result)
+            // success.
+            if (!e.Cancelled && null != e.Result)
             {
                 Exception error = e.Result as Exception;
 
@@ -703,7 +739,7 @@ namespace FirmwareUpdater
             {
                 // The version is read straight from the file each time, so nothing is cached
                 // between reads.
-                FlashImage updateFile = PageExporter.Load(this.UpdateFileName);
+                FlashImage updateFile = PageExporter.LoadImage(this.UpdateFileName);
 
                 // With either the text or the tag empty, the file is reported with a fixed message
                 // instead of a partial version line.

@@ -12,6 +12,10 @@ namespace PasswordPrompt {
         public PasswordWindow() {
             InitializeComponent();
         }
+        public PasswordWindow(string e) {
+            InitializeComponent();
+            SetMessageText(MessageText,e);
+        }
         public MessageBoxResult GetDialogResult() {
             MessageBoxResult e=dialogResult;
             return e;
