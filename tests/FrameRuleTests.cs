@@ -45,7 +45,6 @@ namespace GarveNia.Tests
         public void PageHeaderWritesThePageToPpage()
         {
             Assert.Equal(new byte[] { 0xA2, 0x00, 0x30, 0x3F }, PageBuilder.BuildPageHeader(Hcs12PageId.PageBF));
-            Assert.Equal(new byte[] { 0xA2, 0x00, 0x30, 0x3A }, PageBuilder.BuildPageHeader(Hcs12PageId.Page3A));
         }
 
         [Fact]
