@@ -33,7 +33,7 @@ namespace FileDropProgrammer
 
             for (int i = 0; i < values.Length; i++)
             {
-                if (!double.TryParse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out values[i]) || double.IsInfinity(values[i]))
+                if (!double.TryParse(parts[i], NumberStyles.Float, CultureInfo.InvariantCulture, out values[i]))
                     return;
             }
 
