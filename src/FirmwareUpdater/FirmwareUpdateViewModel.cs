@@ -81,6 +81,14 @@ namespace FirmwareUpdater
             this.pendingCommand = command;
         }
 
+        /// <summary>
+        /// Command for cancelling the running update.
+        /// </summary>
+        public ICommand CancelUpdateCommand
+        {
+            get { return this.GetPendingCommand(); }
+        }
+
         ICommand menuExitCommand;
         /// <summary>
         /// Command for exiting the program.
