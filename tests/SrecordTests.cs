@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
 using Alpha.Controllers.GarveNia;
 using AddressRanges;
 using PageProgramming;
+using SrecordFiles;
 using Srecords;
 using Xunit;
 
@@ -89,11 +92,11 @@ namespace GarveNia.Tests
         {
             var line = new SrecordLine(0x1010, new byte[1]);
             var bytes = new AddressRange(0x1000, 0x10FF);
-            var words = new AddressRange(0x1000, 0x1006, AddressType.WordAddress);
+            var words = new AddressRange(0x1000, 0x1003, AddressType.WordAddress);
 
             Assert.Equal(0x100, bytes.CalculateByteCount());
             Assert.Equal(0x10, bytes.GetOffsetOf(line));
-            // As SrecordFile.GetLastAddress ends a word range: 8 data bytes at 0x1000 end at 0x1006.
+            // Four words, 0x1000 to 0x1003, hold 8 bytes.
             Assert.Equal(8, words.CalculateByteCount());
             Assert.Equal(0x20, words.GetOffsetOf(line));
         }
@@ -107,6 +110,60 @@ namespace GarveNia.Tests
             Assert.True(bytes.Equals(words));
             Assert.True(bytes.IsSameAs(words));
             Assert.False(bytes.IsSameAs(new AddressRange(0x10, 0x21)));
+            Assert.Contains(words, new HashSet<AddressRange> { bytes });
+        }
+
+        /// <summary>
+        /// A file read from an empty file, holding the given lines.
+        /// </summary>
+        private static SrecordFile FileOf(params SrecordLine[] lines)
+        {
+            string path = Path.GetTempFileName();
+            var file = new SrecordFile(path);
+            file.AddRecords(lines);
+            File.Delete(path);
+            return file;
+        }
+
+        [Fact]
+        public void FileBytesCoverRecordsAcrossTheRangeEndsAndRecordsAddedLater()
+        {
+            SrecordFile file = FileOf(new SrecordLine(0x1FE, new byte[] { 1, 2, 3 }));
+            Assert.Equal(0x200, file.GetLastAddress().GetValue());
+
+            file.AddRecords(new[] { new SrecordLine(0x202, new byte[] { 4, 5, 6, 7 }) });
+
+            Assert.Equal(new byte[] { 0xFF, 4, 5 }, file.GetBytesWithFill(new AddressRange(0x201, 0x203), 0xFF));
+            Assert.Equal(new byte[] { 2, 3, 0xFF, 4 }, file.GetBytesWithFill(new AddressRange(0x1FF, 0x202), 0xFF));
+        }
+
+        [Fact]
+        public void RecordInAnyListedRangeIsInItAndOneAcrossARangeEndThrows()
+        {
+            SrecordFile file = FileOf();
+            file.AddressRanges.Add(new AddressRange(0x000, 0x0FF));
+            file.AddressRanges.Add(new AddressRange(0x200, 0x2FF));
+
+            Assert.True(file.IsInAddressRanges(new SrecordLine(0x210, new byte[4])));
+            Assert.False(file.IsInAddressRanges(new SrecordLine(0x110, new byte[4])));
+            Assert.Throws<ApplicationException>(() => file.IsInAddressRanges(new SrecordLine(0x2FE, new byte[4])));
+        }
+
+        [Fact]
+        public void WritingWithoutAStartRecordLeavesTheTargetAsItWas()
+        {
+            SrecordFile file = FileOf(new SrecordLine(0x100, new byte[1]));
+            string target = Path.GetTempFileName();
+            try
+            {
+                File.WriteAllText(target, "S0030000FC");
+                Assert.Throws<InvalidOperationException>(() => file.WriteToFile(target));
+                Assert.Equal("S0030000FC", File.ReadAllText(target));
+            }
+            finally
+            {
+                File.Delete(target);
+            }
         }
 
         [Fact]

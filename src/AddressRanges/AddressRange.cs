@@ -93,7 +93,7 @@ namespace AddressRanges
             }
             else
             {
-                thisLength = Convert.ToInt32(((long)EndAddress - (long)StartAddress - 2L) * 2L);
+                thisLength = Convert.ToInt32(((long)EndAddress - (long)StartAddress + 1L) * 2L);
             }
             return thisLength;
         }
@@ -192,7 +192,7 @@ namespace AddressRanges
         /// </summary>
         public override int GetHashCode()
         {
-            int ret = base.GetHashCode();
+            int ret = StartAddress.GetHashCode() ^ EndAddress.GetHashCode();
             return ret;
         }
         #endregion

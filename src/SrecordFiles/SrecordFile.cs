@@ -102,8 +102,8 @@ namespace SrecordFiles
 
         public AddressValue GetLastAddress()
         {
-            // The result is cached on first call. Later AddRecords or ExcludeRange calls do not
-            // refresh it, so it can go stale.
+            // The result is cached on first call. AddRecords clears it; a later ExcludeRange call
+            // does not refresh it.
             if (_lastAddress == null)
             {
                 // First throws InvalidOperationException when the file holds no data records.
@@ -119,10 +119,9 @@ namespace SrecordFiles
                 }
                 else
                 {
-                    // Word mode: the end address adds half the data length plus 2 words to the
-                    // start. For a record at 0x100 with 8 data bytes, this gives 0x100 + 4 + 2 =
-                    // 0x106.
-                    _lastAddress = new AddressValue((long)lastRecord.Address() + lastRecord.DataLength() / 2 + 2,
+                    // Word mode: the last address is the final word the record covers. For a record
+                    // at 0x100 with 8 data bytes, this gives 0x100 + 4 - 1 = 0x103.
+                    _lastAddress = new AddressValue((long)lastRecord.Address() + lastRecord.DataLength() / 2 - 1,
                                                     AddressMode);
                 }
             }
@@ -144,8 +143,9 @@ namespace SrecordFiles
         public void AddRecords(IEnumerable<SrecordLine> newSrecords)
         {
             // Added records enter the list unsorted. WriteToFile sorts data records by address on
-            // output.
+            // output. The cached first and last addresses are read again on next use.
             Records.AddRange(newSrecords);
+            _firstAddress = _lastAddress = null;
         }
 
         public void ExcludeRange(AddressRange addressRange)
@@ -252,13 +252,13 @@ namespace SrecordFiles
             {
                 throw new ArgumentNullException("recordData");
             }
-            // Only the first range in the list is ever checked: each branch returns or throws on
-            // the first pass. An empty list gives false.
+            // Ranges the record does not reach are skipped. An empty list, or one the record
+            // reaches none of, gives false.
             foreach (var addressRange in AddressRanges)
             {
                 if (!recordData.StartsInRegion(addressRange))
                 {
-                    return false;
+                    continue;
                 }
                 if (recordData.FitsInRegion(addressRange))
                 {
@@ -275,19 +275,21 @@ namespace SrecordFiles
             // A null or empty name throws before any file is opened or truncated.
             if (!String.IsNullOrEmpty(fileName))
             {
+                // The start and end records are found first, so a set without one throws before
+                // the file is truncated.
+                SrecordLine boundaryRecord = GetPreferredRecord();
+                SrecordLine terminatorRecord = GetTerminatorRecord();
                 // The file is overwritten, not appended to. Output order is one start record, data
                 // records sorted by address, then one end record. Other record types are not
                 // written.
                 using (var sw = new StreamWriter(fileName, false))
                 {
-                    SrecordLine boundaryRecord = GetPreferredRecord();
                     sw.WriteLine(boundaryRecord.Line());
                     foreach (var recordData in GetSortedDataRecords())
                     {
                         sw.WriteLine(recordData.Line());
                     }
-                    boundaryRecord = GetTerminatorRecord();
-                    sw.WriteLine(boundaryRecord.Line());
+                    sw.WriteLine(terminatorRecord.Line());
                 }
             }
             else 
