@@ -172,9 +172,9 @@ namespace Srecords
         }
 
         /// <summary>
-        /// Data begins after type, count and address: 4 characters for type 0, then 8, 10 or 12 for
-        /// 2, 3 or 4 address bytes. Every end-of-file and unknown type yields an empty array, which
-        /// is not cached.
+        /// Data begins after type, count and address: 8 characters for types 0 and 1, with 2 address
+        /// bytes, then 10 or 12 for 3 or 4. Every end-of-file and unknown type yields an empty array,
+        /// which is not cached.
         /// </summary>
         public byte[] Data()
         {
@@ -191,7 +191,7 @@ namespace Srecords
                     case SrecordType.EndOfFileRecordType3:
                         return new byte[0];
                     case SrecordType.StartOfFileRecord:
-                        startIndex = 4;
+                        startIndex = 8;
                         break;
                     case SrecordType.DataRecordType1:
                         startIndex = 8;
@@ -319,8 +319,8 @@ namespace Srecords
             if (!StartsInRegion(range))
                 return null;
 
-            // A range whose start is at or after its end is treated as empty here.
-            if ((long)range.StartAddress >= (long)range.EndAddress)
+            // A range whose start is after its end is treated as empty here.
+            if ((long)range.StartAddress > (long)range.EndAddress)
                 return null;
 
             long lineAddress = (long)Address();
@@ -372,7 +372,8 @@ namespace Srecords
 
         /// <summary>
         /// Address bytes follow the type and count fields and are read big-endian. A start-of-file
-        /// record gives 0, and every end-of-file type reads only two bytes. The value is cached.
+        /// record gives 0, and an end-of-file record reads four (S7), three (S8) or two (S9) bytes.
+        /// The value is cached.
         /// </summary>
         public AddressValue Address()
         {
@@ -396,6 +397,7 @@ namespace Srecords
                         retVal = uint.Parse(addressString, NumberStyles.HexNumber);
                         break;
                     case SrecordType.DataRecordType2:
+                    case SrecordType.EndOfFileRecordType2:
                         bytes = new byte[3];
                         bytes[0] = byte.Parse(Fields()[2], NumberStyles.HexNumber);
                         bytes[1] = byte.Parse(Fields()[3], NumberStyles.HexNumber);
@@ -404,6 +406,7 @@ namespace Srecords
                         retVal = uint.Parse(addressString, NumberStyles.HexNumber);
                         break;
                     case SrecordType.DataRecordType3:
+                    case SrecordType.EndOfFileRecord:
                         bytes = new byte[4];
                         bytes[0] = byte.Parse(Fields()[2], NumberStyles.HexNumber);
                         bytes[1] = byte.Parse(Fields()[3], NumberStyles.HexNumber);
@@ -412,8 +415,6 @@ namespace Srecords
                         addressString = BitConverter.ToString(bytes).Replace(ResourceStrings.f2culSPJYK(3416), "");
                         retVal = uint.Parse(addressString, NumberStyles.HexNumber);
                         break;
-                    case SrecordType.EndOfFileRecord:
-                    case SrecordType.EndOfFileRecordType2:
                     case SrecordType.EndOfFileRecordType3:
                         bytes = new byte[2];
                         bytes[0] = byte.Parse(Fields()[2], NumberStyles.HexNumber);
