@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using Belsafen.Serial;
 using FirmwareUpdater;
 using Xunit;
 
@@ -6,8 +7,10 @@ namespace GarveNia.Tests
 {
     /// <summary>
     /// The rules that the window's buttons rest on, through the view model that the window's
-    /// markup creates.
+    /// markup creates. Reading the unit uses the shared programmer, so these run with the board
+    /// tests, one at a time.
     /// </summary>
+    [Collection("Board")]
     public class ViewModelTests
     {
         [Fact]
@@ -36,6 +39,19 @@ namespace GarveNia.Tests
             model.FactoryInstall = true;
 
             Assert.Contains(nameof(model.ApplyUpdateButtonText), changed);
+        }
+
+        [Fact]
+        public void ReadingTheUnitOnAPortThatIsGoneSaysSo()
+        {
+            var model = new FirmwareUpdateViewModel();
+            model.ComPortNames.Add("COM9");
+            model.ComPortSelection = "COM9";
+
+            model.ReadUnitVersionCommand.Execute(null);
+
+            Assert.NotNull(model.UnitInfo);
+            Assert.False(GarveNia2.GetInstance().IsConnected);
         }
     }
 }

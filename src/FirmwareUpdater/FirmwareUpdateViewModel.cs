@@ -646,12 +646,12 @@ namespace FirmwareUpdater
             this.ApplyingUpdate = false;
             this.UpdateProgress = 0;
 
-            // Result throws on a cancelled run, so it is read only when the run was not cancelled.
-            // A non-null Result is an Exception for a failure; any other object is taken as
-            // success.
-            if (!e.Cancelled && null != e.Result)
+            // Result throws on a cancelled run or one that ended with Error, so it is read only
+            // when the run was neither. Error, or a Result that is an Exception, is a failure; any
+            // other object is taken as success.
+            if (!e.Cancelled && null != (e.Error ?? e.Result))
             {
-                Exception error = e.Result as Exception;
+                Exception error = e.Error ?? e.Result as Exception;
 
                 if (null != error)
                 {
@@ -779,12 +779,13 @@ namespace FirmwareUpdater
             // Disconnect so the port is not left open.
             GarveNia2 programmer = GarveNia2.GetInstance();
             programmer.PortName = this.ComPortSelection;
-            programmer.Connect();
 
             try
             {
-                // A failure to start the session returns early with its own message, after
-                // disconnecting here, because the finally block below only covers detection.
+                // A failure to open the port or start the session returns early with its own
+                // message, after disconnecting here, because the finally block below only covers
+                // detection.
+                programmer.Connect();
                 DeviceDetector.StartSession();
             }
             catch (ApplicationException appException)
