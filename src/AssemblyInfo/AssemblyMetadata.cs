@@ -149,6 +149,8 @@ namespace AssemblyInfo
             // line entirely.
             if (IsEmptyString(company) && IsEmptyString(copyright))
                 return null;
+            if (IsEmptyString(company))
+                return copyright;
             if (!IsEmptyString(copyright))
                 return (string)ConcatThreeStrings(copyright, StringResources.ResourceStrings.f2culSPJYK(10258), company);
             return company;

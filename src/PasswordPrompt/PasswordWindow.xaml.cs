@@ -51,11 +51,10 @@ namespace PasswordPrompt {
         private void OnLoaded(object e,RoutedEventArgs o) {
             Application v=(Application)GetCurrentApplication();
             Window mainWindow=(Window)GetMainWindow(v);
-            // Centres over the main window. Example: main Left 100, Width 800, dialog ActualWidth
-            // 300 gives Left 100 + (800 - 300) / 2 = 350. Width and Height are the declared values
-            // and are NaN when unset, which makes the position NaN.
-            SetLeft(this,GetLeft(mainWindow)+(GetWidth(mainWindow)-GetActualWidth(this))/2d);
-            SetTop(this,GetTop(mainWindow)+(GetHeight(mainWindow)-GetActualHeight(this))/2d);
+            // Centres over the main window. Example: main Left 100, ActualWidth 800, dialog
+            // ActualWidth 300 gives Left 100 + (800 - 300) / 2 = 350.
+            SetLeft(this,GetLeft(mainWindow)+(GetActualWidth(mainWindow)-GetActualWidth(this))/2d);
+            SetTop(this,GetTop(mainWindow)+(GetActualHeight(mainWindow)-GetActualHeight(this))/2d);
             // Moves focus to the first focusable element so typing starts without a click.
             MoveFocus2(this,new TraversalRequest(FocusNavigationDirection.Next));
         }

@@ -86,11 +86,12 @@ namespace Belsafen.Serial
 
             try
             {
-                // Create a new managment object
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity WHERE Name LIKE '%(COM%'");
-
+                // Create a new managment object, disposed with its results and each device
+                using (ManagementObjectSearcher searcher = new ManagementObjectSearcher("SELECT * FROM Win32_PnPEntity WHERE Name LIKE '%(COM%'"))
+                using (ManagementObjectCollection devices = searcher.Get())
                 // For each record (item) in the collection 
-                foreach (ManagementObject device in searcher.Get())
+                foreach (ManagementObject device in devices)
+                using (device)
                 {
 
                     // get the description
